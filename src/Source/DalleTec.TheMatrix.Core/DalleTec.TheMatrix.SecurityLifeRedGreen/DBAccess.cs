@@ -1,5 +1,6 @@
 using System;
 
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -29,6 +30,8 @@ namespace DalleTec.TheMatrix.Security
                     strConnectionString = C_CONNECTION_STRING_RED;
                     break;
             }
+            if (ConfigurationManager.ConnectionStrings["TheMatrix" + server] != null)
+                strConnectionString = ConfigurationManager.ConnectionStrings["TheMatrix" + server].ConnectionString;
 
 
 

@@ -27,6 +27,7 @@ namespace DalleTec.TheMatrix
            da.MakeOutParameter("EM_ID", SqlDbType.Int, pk)
            };
             da.ExecuteNonQuery(CommandType.StoredProcedure, "EMAIL_ADD_MESSAGE", ref cmdParams);
+            pk = (int)cmdParams[8].Value;
 
             return pk;
         }
@@ -48,6 +49,7 @@ namespace DalleTec.TheMatrix
            da.MakeOutParameter("EM_ID", SqlDbType.Int, pk)
            };
             da.ExecuteNonQuery(CommandType.StoredProcedure, "EMAIL_ADD_MESSAGE", ref cmdParams);
+            pk = (int)cmdParams[8].Value;
 
             return pk;
         }
