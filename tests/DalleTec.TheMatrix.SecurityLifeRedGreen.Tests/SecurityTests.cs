@@ -12,11 +12,11 @@ namespace DalleTec.TheMatrix.Security.Tests
         static readonly Guid Application = new Guid("11111111-2222-3333-4444-555555555555");
         static readonly Guid OtherApplication = new Guid("99999999-9999-9999-9999-999999999999");
 
-        readonly TheMatrixRoleProvider Provider = new TheMatrixRoleProvider();
+        readonly TheMatrixRoleProvider provider = new TheMatrixRoleProvider();
 
         public SecurityTests()
         {
-            Provider.Initialize("TheMatrix", Attributes("green"));
+            provider.Initialize("TheMatrix", Attributes("green"));
         }
 
         static NameValueCollection Attributes(string server)
@@ -27,111 +27,111 @@ namespace DalleTec.TheMatrix.Security.Tests
         [Fact]
         public void InitializeTakesTheAttributesAndPicksTheServerInAnyCase()
         {
-            Assert.Equal("Tests", Provider.ApplicationName);
-            Assert.Equal(Application, Provider.ApplicationUID);
+            Assert.Equal("Tests", provider.ApplicationName);
+            Assert.Equal(Application, provider.ApplicationUID);
             new TheMatrixRoleProvider().Initialize("TheMatrix", Attributes("Red"));
-            Assert.Equal(TheMatrixRoleProvider.Servers.Red, Provider.Server);
+            Assert.Equal(TheMatrixRoleProvider.Servers.Red, provider.Server);
             new TheMatrixRoleProvider().Initialize("TheMatrix", Attributes("GREEN"));
-            Assert.Equal(TheMatrixRoleProvider.Servers.Green, Provider.Server);
-            Assert.Equal(new[] { "Editor", "Reader" }, Provider.GetAllRoles());
+            Assert.Equal(TheMatrixRoleProvider.Servers.Green, provider.Server);
+            Assert.Equal(new[] { "Editor", "Reader" }, provider.GetAllRoles());
         }
 
         [Fact]
         public void IsUserInRoleHoldsForDirectAndGroupRolesOfTheApplication()
         {
-            Assert.True(Provider.IsUserInRole("alice", "Editor"));
-            Assert.True(Provider.IsUserInRole("bob", "Reader"));
-            Assert.False(Provider.IsUserInRole("bob", "Editor"));
-            Assert.False(Provider.IsUserInRole("alice", "Editor", OtherApplication));
-            Assert.True(Provider.IsUserInRole("alice", "Auditor", OtherApplication));
+            Assert.True(provider.IsUserInRole("alice", "Editor"));
+            Assert.True(provider.IsUserInRole("bob", "Reader"));
+            Assert.False(provider.IsUserInRole("bob", "Editor"));
+            Assert.False(provider.IsUserInRole("alice", "Editor", OtherApplication));
+            Assert.True(provider.IsUserInRole("alice", "Auditor", OtherApplication));
         }
 
         [Fact]
         public void GetRolesForUserListsDirectAndGroupRoles()
         {
-            Assert.Equal(new[] { "Editor", "Reader" }, Provider.GetRolesForUser("alice"));
-            Assert.Empty(Provider.GetRolesForUser("nobody"));
+            Assert.Equal(new[] { "Editor", "Reader" }, provider.GetRolesForUser("alice"));
+            Assert.Empty(provider.GetRolesForUser("nobody"));
         }
 
         [Fact]
         public void GetAllRolesListsTheApplicationsRolesOnly()
         {
-            Assert.Equal(new[] { "Editor", "Reader" }, Provider.GetAllRoles());
+            Assert.Equal(new[] { "Editor", "Reader" }, provider.GetAllRoles());
         }
 
         [Fact]
         public void AddUserToRoleGivesTheRoleOnce()
         {
-            Provider.AddUserToRole("frank", "Editor");
-            Provider.AddUserToRole("frank", "Editor");
-            Assert.Equal(new[] { "Editor" }, Provider.GetRolesForUser("frank"));
+            provider.AddUserToRole("frank", "Editor");
+            provider.AddUserToRole("frank", "Editor");
+            Assert.Equal(new[] { "Editor" }, provider.GetRolesForUser("frank"));
         }
 
         [Fact]
         public void AddUserToGroupGivesTheGroupsRoles()
         {
-            Provider.AddUserToGroup("gina", "Editors");
-            Assert.Equal(new[] { "gina" }, Provider.GetUsersInGroup("Editors"));
-            Assert.True(Provider.IsUserInRole("gina", "Editor"));
+            provider.AddUserToGroup("gina", "Editors");
+            Assert.Equal(new[] { "gina" }, provider.GetUsersInGroup("Editors"));
+            Assert.True(provider.IsUserInRole("gina", "Editor"));
         }
 
         [Fact]
         public void AddExtendedUserIsFalseWhenTheUserIsThere()
         {
-            Assert.True(Provider.AddExtendedUser("henry", "Henry", "Engineer"));
-            Assert.False(Provider.AddExtendedUser("henry", "Henry", "Engineer"));
+            Assert.True(provider.AddExtendedUser("henry", "Henry", "Engineer"));
+            Assert.False(provider.AddExtendedUser("henry", "Henry", "Engineer"));
         }
 
         [Fact]
         public void GetUsersEmailsInRoleNameKeepsOnlyAddressesWithAtSign()
         {
             // carl's address has no "@" and dana's is empty
-            Assert.Equal("alice@test.local;bob@test.local", Provider.GetUsersEmailsInRoleName("Reader"));
+            Assert.Equal("alice@test.local;bob@test.local", provider.GetUsersEmailsInRoleName("Reader"));
         }
 
         [Fact]
         public void GetUsersAndReplEmailsInRoleNameAddsTheReplacements()
         {
-            Assert.Equal("alice@test.local;bob@test.local;erin@test.local", Provider.GetUsersAndReplEmailsInRoleName("Reader"));
-            Assert.Equal("alice@test.local", Provider.GetUsersAndReplEmailsInRoleName("Auditor", OtherApplication));
+            Assert.Equal("alice@test.local;bob@test.local;erin@test.local", provider.GetUsersAndReplEmailsInRoleName("Reader"));
+            Assert.Equal("alice@test.local", provider.GetUsersAndReplEmailsInRoleName("Auditor", OtherApplication));
         }
 
         [Fact]
         public void GetReplEmailsInRoleNameListsOneUsersReplacements()
         {
-            Assert.Equal("erin@test.local", Provider.GetReplEmailsInRoleName("bob", "Reader", Application));
-            Assert.Equal("", Provider.GetReplEmailsInRoleName("alice", "Reader", Application));
+            Assert.Equal("erin@test.local", provider.GetReplEmailsInRoleName("bob", "Reader", Application));
+            Assert.Equal("", provider.GetReplEmailsInRoleName("alice", "Reader", Application));
         }
 
         [Fact]
         public void GetOriginalForReplInRoleNameListsWhomTheReplacementStandsFor()
         {
-            Assert.Equal("bob;carl", Provider.GetOriginalForReplInRoleName("erin", "Reader", Application));
+            Assert.Equal("bob;carl", provider.GetOriginalForReplInRoleName("erin", "Reader", Application));
         }
 
         [Fact]
         public void GetUsersEmailsInGroupNameAddsEachMembersReplacements()
         {
-            Assert.Equal("alice@test.local;bob@test.local;erin@test.local;erin@test.local", Provider.GetUsersEmailsInGroupName("Staff"));
+            Assert.Equal("alice@test.local;bob@test.local;erin@test.local;erin@test.local", provider.GetUsersEmailsInGroupName("Staff"));
         }
 
         [Fact]
         public void GetUsersInGroupListsTheMembers()
         {
-            Assert.Equal(new[] { "alice", "bob", "carl" }, Provider.GetUsersInGroup("Staff"));
+            Assert.Equal(new[] { "alice", "bob", "carl" }, provider.GetUsersInGroup("Staff"));
         }
 
         [Fact]
         public void UnsupportedRoleProviderMembersThrow()
         {
             string[] names = { "alice" };
-            Assert.Throws<NotSupportedException>(() => Provider.CreateRole("Writer"));
-            Assert.Throws<NotSupportedException>(() => Provider.GetUsersInRole("Reader"));
-            Assert.Throws<NotSupportedException>(() => Provider.DeleteRole("Reader", false));
-            Assert.Throws<NotSupportedException>(() => Provider.FindUsersInRole("Reader", "a"));
-            Assert.Throws<NotSupportedException>(() => Provider.RemoveUsersFromRoles(names, names));
-            Assert.Throws<NotSupportedException>(() => Provider.RoleExists("Reader"));
-            Assert.Throws<NotSupportedException>(() => Provider.AddUsersToRoles(names, names));
+            Assert.Throws<NotSupportedException>(() => provider.CreateRole("Writer"));
+            Assert.Throws<NotSupportedException>(() => provider.GetUsersInRole("Reader"));
+            Assert.Throws<NotSupportedException>(() => provider.DeleteRole("Reader", false));
+            Assert.Throws<NotSupportedException>(() => provider.FindUsersInRole("Reader", "a"));
+            Assert.Throws<NotSupportedException>(() => provider.RemoveUsersFromRoles(names, names));
+            Assert.Throws<NotSupportedException>(() => provider.RoleExists("Reader"));
+            Assert.Throws<NotSupportedException>(() => provider.AddUsersToRoles(names, names));
         }
 
         [Fact]
