@@ -19,7 +19,7 @@ namespace SqlServerStandIn
     {
         static readonly SqliteConnection db = new SqliteConnection("Data Source=:memory:");
         static readonly Dictionary<string, string> procedures = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        static readonly byte[] collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        public static readonly byte[] collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
         static void Main(string[] args)
         {
@@ -158,6 +158,7 @@ namespace SqlServerStandIn
                 p += 1 + m[p] * 2;
                 bool output = (m[p++] & 1) != 0;
                 byte type = m[p++];
+                byte maxLength = m[p];
                 object value = null;
                 if (type == 0xE7 || type == 0xF1) // nvarchar: max length, collation; xml: schema flag
                 {
@@ -169,8 +170,6 @@ namespace SqlServerStandIn
                 {
                     byte size = m[p + 1];
                     byte[] bytes = m.Skip(p + 2).Take(size).ToArray();
-                    if (output)
-                        outputs.Add((parameter, type, m[p]));
                     p += 2 + size;
                     if (size == 0)
                         value = null;
@@ -181,8 +180,8 @@ namespace SqlServerStandIn
                     else
                         value = size == 8 ? BitConverter.ToInt64(bytes) : size == 4 ? BitConverter.ToInt32(bytes) : size == 2 ? BitConverter.ToInt16(bytes) : bytes[0];
                 }
-                if (output && (type == 0xE7 || type == 0xF1))
-                    outputs.Add((parameter, 0xE7, 0));
+                if (output) // an nvarchar or xml output goes back as nvarchar
+                    outputs.Add((parameter, type == 0xF1 ? (byte)0xE7 : type, maxLength));
                 cmd.Parameters.AddWithValue(parameter, value ?? DBNull.Value);
             }
 
@@ -214,9 +213,7 @@ namespace SqlServerStandIn
                         {
                             reply.W.Write(0);
                             reply.W.Write((ushort)1); // nullable
-                            reply.W.Write((byte)0xE7);
-                            reply.W.Write((ushort)8000);
-                            reply.W.Write(collation);
+                            reply.NVarCharType();
                             Reply.BVarChar(reply.W, column);
                         }
                         long rows = 0;
@@ -224,16 +221,7 @@ namespace SqlServerStandIn
                         {
                             reply.W.Write((byte)0xD1);
                             for (int i = 0; i < columns.Length; i++)
-                            {
-                                if (reader.IsDBNull(i))
-                                {
-                                    reply.W.Write((ushort)0xFFFF);
-                                    continue;
-                                }
-                                byte[] text = Encoding.Unicode.GetBytes(Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture));
-                                reply.W.Write((ushort)text.Length);
-                                reply.W.Write(text);
-                            }
+                                reply.NVarChar(reader.GetValue(i));
                         }
                         reply.Done(0xFF, 0x11, rows);
                     } while (reader.NextResult());
@@ -260,16 +248,13 @@ namespace SqlServerStandIn
                 reply.W.Write((byte)1);
                 reply.W.Write(0);
                 reply.W.Write((ushort)0);
-                reply.W.Write(o.Type);
                 if (o.Type == 0xE7)
                 {
-                    reply.W.Write((ushort)8000);
-                    reply.W.Write(collation);
-                    byte[] text = value == null || value is DBNull ? null : Encoding.Unicode.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture));
-                    reply.W.Write((ushort)(text == null ? 0xFFFF : text.Length));
-                    reply.W.Write(text ?? new byte[0]);
+                    reply.NVarCharType();
+                    reply.NVarChar(value);
                     continue;
                 }
+                reply.W.Write(o.Type);
                 reply.W.Write(o.Length);
                 if (value == null || value is DBNull)
                 {
@@ -297,6 +282,27 @@ namespace SqlServerStandIn
         {
             w.Write((byte)s.Length);
             w.Write(Encoding.Unicode.GetBytes(s));
+        }
+
+        // TYPE_INFO of nvarchar(4000), the type every value travels as
+        public void NVarCharType()
+        {
+            W.Write((byte)0xE7);
+            W.Write((ushort)8000);
+            W.Write(Program.collation);
+        }
+
+        // an nvarchar value: its length in bytes and its chars, or 0xFFFF for NULL
+        public void NVarChar(object value)
+        {
+            if (value == null || value is DBNull)
+            {
+                W.Write((ushort)0xFFFF);
+                return;
+            }
+            byte[] text = Encoding.Unicode.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture));
+            W.Write((ushort)text.Length);
+            W.Write(text);
         }
 
         public void Token(byte token, int count)
