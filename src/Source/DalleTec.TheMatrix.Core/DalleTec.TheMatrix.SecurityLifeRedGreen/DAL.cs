@@ -117,12 +117,12 @@ namespace DalleTec.TheMatrix.Security
             else
                 return true;
         }
-        public static bool AddUserToGroup(string USER_ID, string FUNCTION_NAME, Guid APPLICATION_UID, TheMatrixRoleProvider.Servers server)
+        public static bool AddUserToGroup(string USER_ID, string GROUP_NAME, Guid APPLICATION_UID, TheMatrixRoleProvider.Servers server)
         {
             DBAccess du = new DBAccess(server);
             du.CommandText = "SEC.SP_ADD_USER_TO_GROUP";
             du.Parameters.Add(new SqlParameter("@USER_ID", USER_ID));
-            du.Parameters.Add(new SqlParameter("@GROUP_NAME", FUNCTION_NAME));
+            du.Parameters.Add(new SqlParameter("@GROUP_NAME", GROUP_NAME));
             du.Parameters.Add(new SqlParameter("@APPLICATION_UID", APPLICATION_UID));
             SqlParameter RETURN_VALUE = new SqlParameter();
             RETURN_VALUE.ParameterName = "@RETURN_VALUE";
