@@ -202,9 +202,9 @@ namespace DalleTec.TheMatrix.Security
         }
 
 
-        public string[] GetUsersInGroup(string roleName)
+        public string[] GetUsersInGroup(string groupName)
         {
-            return FromDatatableToString(DAL.GetUsersInGroup(roleName, ApplicationUID, server).Tables[0], "USER_ID");
+            return FromDatatableToString(DAL.GetUsersInGroup(groupName, ApplicationUID, server).Tables[0], "USER_ID");
         }
 
 
