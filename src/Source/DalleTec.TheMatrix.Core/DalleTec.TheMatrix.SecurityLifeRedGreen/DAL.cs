@@ -79,7 +79,7 @@ namespace DalleTec.TheMatrix.Security
             return du.ExecuteDataSet();
         }
 
-        public static bool IsUserIsInRole(string USER_ID, string FUNCTION_ID, Guid APPLICATION_UID, TheMatrixRoleProvider.Servers server)
+        public static bool IsUserInRole(string USER_ID, string FUNCTION_ID, Guid APPLICATION_UID, TheMatrixRoleProvider.Servers server)
         {
             DBAccess du = new DBAccess(server);
             du.CommandText = "SEC.SP_IS_USER_IN_ROLE";

@@ -65,7 +65,7 @@ namespace DalleTec.TheMatrix.Security
 
         public override bool IsUserInRole(string username, string roleName)
         {
-            return DAL.IsUserIsInRole(username,
+            return DAL.IsUserInRole(username,
                                     roleName,
                                     ApplicationUID,
                                     server
@@ -73,7 +73,7 @@ namespace DalleTec.TheMatrix.Security
         }
         public bool IsUserInRole(string username, string roleName, Guid AppUID)
         {
-            return DAL.IsUserIsInRole(username,
+            return DAL.IsUserInRole(username,
                                     roleName,
                                     AppUID,
                                     server
