@@ -73,8 +73,7 @@ namespace DalleTec.TheMatrix
             }
             System.IO.StringWriter oStringWriter = new System.IO.StringWriter();
             ds.WriteXml(oStringWriter);
-            string xmlString = oStringWriter.ToString();
-            return xmlString;
+            return oStringWriter.ToString();
         }
     }
 }

@@ -21,7 +21,7 @@ namespace DalleTec.TheMatrix.Security
 
             if (config["Server"] != null)
             {
-                switch (config["Server"].ToString().ToUpper())
+                switch (config["Server"].ToUpper())
                 {
                     case "LIFE":
                         server = Servers.Life;
